@@ -86,6 +86,16 @@ namespace GlobalIndex.Agent.Indexing
         }
 
         /// <summary>
+        /// Creates the bulk transaction for the class; names must be filled, and the fill skips
+        /// records without a responsible user code.
+        /// </summary>
+        private BaseGetBulkIndexDataBusinessTransaction CreateGetBulkIndexDataBusinessTransaction(string p_nieClassName, out bool p_mustFillUserNames)
+        {
+            p_mustFillUserNames = true;
+            return new BaseGetBulkIndexDataBusinessTransaction(p_nieClassName);
+        }
+
+        /// <summary>
         /// Collects each non-blank responsible user code once, so a batch with ten records for two
         /// users makes one lookup with two codes. Skips the service call when no record has a code.
         /// </summary>

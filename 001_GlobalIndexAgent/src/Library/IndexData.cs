@@ -121,9 +121,7 @@ namespace GlobalIndex.Agent.Library
             if (!string.IsNullOrEmpty(item.Reference)) _reference.SetValue(item.Reference); else _reference.Clear();
             if (!string.IsNullOrEmpty(item.Description)) _description.SetValue(item.Description); else _description.Clear();
             if (!string.IsNullOrEmpty(item.CreationDate)) _creationDate.SetValue(item.CreationDate); else _creationDate.Clear();
-            // The Type field takes the item's Scope value, the same value that the Scope field
-            // gets further down.
-            if (!string.IsNullOrEmpty(item.Scope)) _type.SetValue(item.Scope); else _type.Clear();
+            if (!string.IsNullOrEmpty(item.Type)) _type.SetValue(item.Type); else _type.Clear();
             if (!string.IsNullOrEmpty(item.State)) _state.SetValue(item.State); else _state.Clear();
             // Terms are split by the whitespace analyzer, so "A1 B2" yields two fields; the list
             // is only cleared when the code is empty, and new terms are appended to any already in

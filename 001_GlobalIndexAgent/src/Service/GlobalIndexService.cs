@@ -90,7 +90,7 @@ namespace GlobalIndex.Agent.Service
             
             try
             {
-                var indexData = _externalIndexDataLoaderService.LoadEntityIndexData(log.NIEClassName, log.Id);
+                var indexData = _externalIndexDataLoaderService.LoadEntityIndexData(log.NIEClassName, log.NIEId);
 
                 // LogIsValid persists the skip state itself, so returning here also skips the
                 // final persist, merge wait and commit.
