@@ -17,7 +17,7 @@ namespace GlobalIndex.Library.Search
     {
         private const string AnyUser = "AnyUser";
         private const string ManagementSearchType = "2";
-        private static readonly string[] FullTextFields = { GlobalIndexFields.Reference.ToString(), GlobalIndexFields.Description.ToString(), GlobalIndexFields.Data.ToString() };
+        private static readonly string[] SearchedFields = { GlobalIndexFields.Reference.ToString(), GlobalIndexFields.Description.ToString(), GlobalIndexFields.Data.ToString() };
 
         private readonly DirectoryReader _reader;
         private readonly IndexSearcher _searcher;
@@ -138,7 +138,7 @@ namespace GlobalIndex.Library.Search
         private static Query InAnyField(Func<string, Query> p_query)
         {
             BooleanQuery query = new BooleanQuery();
-            foreach (string field in FullTextFields)
+            foreach (string field in SearchedFields)
                 query.Add(p_query(field), Occur.SHOULD);
             return query;
         }
