@@ -65,14 +65,16 @@ namespace GlobalIndex.Tests
         [Fact]
         public void SingleService_StoresSuccesSkipNotFoundAndSkipWithError()
         {
-            Reset(Log(1, 20, "Create") + Log(2, 21, "Modify") + Log(3, 22, "Create") + Log(4, 23, "Delete", "Order")
-                + Row(20, "Description='first'") + Row(21) + Row(23, p_className: "Order"));
+            Reset(Log(1, 20, "Create") + Log(2, 21, "Modify") + Log(3, 22, "Create") + Log(4, 23, "Delete", "Order") + Log(5, 24, "Delete")
+                + Row(20, "Description='first'") + Row(21) + Row(23, p_className: "Order") + Row(24));
+            Index(new GlobalIndexItem { UniqueId = "Order24" });
 
             RunUntilDone(new GlobalIndexService());
 
-            Assert.Equal(new[] { 2, 2, 4, 3 }, States().Values);
+            Assert.Equal(new[] { 2, 2, 4, 3, 2 }, States().Values);
             Assert.Equal("first", Documents("Order20").Single().Get("Description"));
             Assert.Single(Documents("Order21"));
+            Assert.Empty(Documents("Order24"));
         }
 
         [Fact]
