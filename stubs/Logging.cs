@@ -42,6 +42,7 @@ namespace Fenlalio.CommonLibrary.Entities.Logging
     public class NIELog
     {
         public long Id { get; set; }
+        public long NIEId { get; set; }
         public string NIEClassName { get; set; }
         public NIEActionEnum Action { get; set; }
         public NIELogIndexStateEnum IndexState { get; set; }
@@ -58,7 +59,6 @@ namespace Fenlalio.CommonLibrary.Entities.Logging
 
     public class NIELogGlobalIndex : NIELog
     {
-        public long NIEId { get; set; }
         public string NIEEntityUniqueCode { get; set; }
     }
 

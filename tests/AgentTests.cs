@@ -4,6 +4,7 @@ using System.Threading;
 using System.Windows.Forms;
 using AlneDex.GlobalIndex.Agent.Test;
 using GlobalIndex.Agent.Indexing;
+using GlobalIndex.Agent.Library;
 using GlobalIndex.Agent.Service;
 using GlobalIndex.Library.Index;
 using GlobalIndex.Services.SearchService.Contracts;
@@ -66,7 +67,7 @@ namespace GlobalIndex.Tests
         public void SingleService_StoresSuccesSkipNotFoundAndSkipWithError()
         {
             Reset(Log(1, 20, "Create") + Log(2, 21, "Modify") + Log(3, 22, "Create") + Log(4, 23, "Delete", "Order") + Log(5, 24, "Delete")
-                + Row(20, "Description='first'") + Row(21) + Row(23, p_className: "Order") + Row(24));
+                + Row(20, "Description='first'") + Row(21) + Row(23, p_className: "Order"));
             Index(new GlobalIndexItem { UniqueId = "Order24" });
 
             RunUntilDone(new GlobalIndexService());
@@ -96,9 +97,26 @@ namespace GlobalIndex.Tests
         }
 
         [Fact]
-        public void IndexingServices_MarksTheNextEntryAndProcessesDeletes()
+        public void IndexData_RefilledForAnotherItemKeepsOnlyThatItemsCodes()
         {
-            Reset(Log(7, 40, "Create") + Log(5, 41, "Delete"));
+            Reset("");
+            IndexData indexData = new IndexData();
+            indexData.FillFields(new GlobalIndexItem { UniqueId = "Order1", CompanyCode = "C1", AdditionalInfo = new GlobalIndexItemAdditionalInfo { UserCodes = "u1", GlobalIndexSearchType = "1" } });
+            indexData.FillFields(new GlobalIndexItem { UniqueId = "Order2", CompanyCode = "C2" });
+            indexData.FillDocument();
+            GlobalIndexWriter writer = new GlobalIndexWriter();
+            writer.IndexDocument(indexData.Document);
+            writer.Commit();
+            writer.CloseIndexWriter();
+
+            Assert.Equal(new[] { "C2" }, Documents("Order2").Single().GetValues("CompanyCode"));
+            Assert.Equal(new[] { "AnyUser" }, Documents("Order2").Single().GetValues("UserCodes"));
+        }
+
+        [Fact]
+        public void IndexingServices_MarksTheNextEntryAndProcessesCreatesAndDeletes()
+        {
+            Reset(Log(7, 40, "Create") + Log(5, 41, "Delete") + Row(40));
             IndexingServices services = new IndexingServices();
 
             Assert.Equal(5L, services.MarkLogEntry2Index());
@@ -109,6 +127,11 @@ namespace GlobalIndex.Tests
             Assert.Equal(IndexOperations.Delete, operation);
             Assert.Equal(string.Empty, item.UniqueId);
             Assert.Equal(2, States()[5]);
+
+            services.ProcessLogEntry2Index(7, out operation, out item);
+            Assert.Equal(IndexOperations.Create, operation);
+            Assert.Equal("Order40", item.UniqueId);
+            Assert.Equal(2, States()[7]);
 
             services.ProcessLogEntry2Index(99, out operation, out item);
             Assert.Equal(IndexOperations.None, operation);

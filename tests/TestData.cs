@@ -59,13 +59,15 @@ namespace GlobalIndex.Tests
         }
 
         /// <summary>
-        /// Runs the job's loop until no entry is pending or taken, then stops it.
+        /// Runs the job's loop until no entry is pending or taken, then stops it; the stopped job
+        /// keeps no index file open.
         /// </summary>
         public static void RunUntilDone(SelfMonitoringAgentJob p_job)
         {
             p_job.StartJob();
             WaitFor(() => States().Values.All(p_state => p_state > 1));
             p_job.EndJob();
+            Assert.DoesNotContain(File.ReadAllLines("/proc/self/maps"), p_line => p_line.Contains("data/index"));
         }
 
         public static void WaitFor(Func<bool> p_condition)

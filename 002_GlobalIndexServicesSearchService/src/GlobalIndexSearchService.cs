@@ -26,11 +26,18 @@ namespace GlobalIndex.Services.SearchService.Host
             GlobalIndexQueryParameter queryParam = GlobalIndexTransforms.Transform(parameter);
 
             SearchManager manager = SearchManager.Manager;
-            // A fresh searcher per request; it is closed once the search returns and before the
-            // result is converted.
+            // A fresh searcher per request; it is closed once the search returns or throws, and
+            // before the result is converted.
             GlobalIndexSearcher searcher = manager.GetIndexSearcher();
-            GlobalIndexSearchResult result = searcher.Search(queryParam, GlobalIndexSearchMode.Single); 
-            searcher.Close();
+            GlobalIndexSearchResult result;
+            try
+            {
+                result = searcher.Search(queryParam, GlobalIndexSearchMode.Single); 
+            }
+            finally
+            {
+                searcher.Close();
+            }
 
             // A null search result gives a null data contract, and an empty result list gives null
             // MatchingResults.
@@ -55,8 +62,15 @@ namespace GlobalIndex.Services.SearchService.Host
 
             SearchManager manager = SearchManager.Manager;
             GlobalIndexSearcher searcher = manager.GetIndexSearcher();
-            IEnumerable<string> matchingIds = searcher.ManagementSearch(managementIndexSearch);
-            searcher.Close();
+            IEnumerable<string> matchingIds;
+            try
+            {
+                matchingIds = searcher.ManagementSearch(managementIndexSearch);
+            }
+            finally
+            {
+                searcher.Close();
+            }
 
             // A null answer from the searcher becomes an empty list, so clients always receive a
             // non-null Ids.
@@ -85,8 +99,15 @@ namespace GlobalIndex.Services.SearchService.Host
 
             SearchManager manager = SearchManager.Manager;
             GlobalIndexSearcher searcher = manager.GetIndexSearcher();
-            IEnumerable<string> matchingIds = searcher.ManagementConsoleGetItemsNotIndexedSearch(managementCSearch);
-            searcher.Close();
+            IEnumerable<string> matchingIds;
+            try
+            {
+                matchingIds = searcher.ManagementConsoleGetItemsNotIndexedSearch(managementCSearch);
+            }
+            finally
+            {
+                searcher.Close();
+            }
 
             // Same rule as ManagementSearch: null ids map to an empty list.
             if (matchingIds == null)

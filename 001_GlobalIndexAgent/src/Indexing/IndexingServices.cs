@@ -31,9 +31,9 @@ namespace GlobalIndex.Agent.Indexing
         }
 
         /// <summary>
-        /// Every non-Delete entry throws here before its state is changed, so only Delete entries
-        /// reach the switch and get marked Indexed. A Delete yields an item with an empty UniqueId
-        /// and otherwise default fields.
+        /// A non-Delete entry gets its record's index data, and throws before its state is changed
+        /// when none loads. A Delete yields an item with an empty UniqueId and otherwise default
+        /// fields.
         /// </summary>
         public void ProcessLogEntry2Index(long nieLogId, out IndexOperations indexOperation, out GlobalIndexItem item)
         {
@@ -49,7 +49,11 @@ namespace GlobalIndex.Agent.Indexing
                 if (nieLog != null)
                 {
                     if (nieLog.Action != NIEActionEnum.Delete)
-                        throw new ArgumentException(string.Format("Invalid NIE ClassName '{0}'.", nieLog.NIEClassName));
+                    {
+                        indexData = new ExternalIndexDataLoaderService().LoadEntityIndexData(nieLog.NIEClassName, nieLog.NIEId);
+                        if (indexData == null)
+                            throw new ArgumentException(string.Format("Invalid NIE ClassName '{0}'.", nieLog.NIEClassName));
+                    }
                     else
                     {
                         indexData = new NIEIndexData()

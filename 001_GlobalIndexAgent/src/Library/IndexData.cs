@@ -124,10 +124,10 @@ namespace GlobalIndex.Agent.Library
             if (!string.IsNullOrEmpty(item.Type)) _type.SetValue(item.Type); else _type.Clear();
             if (!string.IsNullOrEmpty(item.State)) _state.SetValue(item.State); else _state.Clear();
             // Terms are split by the whitespace analyzer, so "A1 B2" yields two fields; the list
-            // is only cleared when the code is empty, and new terms are appended to any already in
-            // it.
+            // is cleared first, so no earlier item's codes stay in it.
             if (!string.IsNullOrEmpty(item.CompanyCode))
             {
+                _companyCodeFields.Clear();
                 foreach (string companyCodeTerm in GlobalIndexAnalyzer.GetTermsAnalyzedByWhitespaceAnalyzer(item.CompanyCode))
                 {
                     companyCodeField = new GlobalIndexField(GlobalIndexFields.CompanyCode);
@@ -146,10 +146,11 @@ namespace GlobalIndex.Agent.Library
             if (!string.IsNullOrEmpty(item.ExternalFiles)) _data.Append(DocumentContentRetriever.GetDocumentsContent(item));
             // Without additional info, the item gets a single "AnyUser" user code and the search
             // type "1 2".
+            _userCodeFields.Clear();
             if (item.AdditionalInfo != null)
             {
                 // As with company codes, each whitespace-separated user code becomes its own
-                // field, appended to whatever the list already holds.
+                // field.
                 foreach (string userCodesTerm in GlobalIndexAnalyzer.GetTermsAnalyzedByWhitespaceAnalyzer(item.AdditionalInfo.UserCodes))
                 {
                     userCodeField = new GlobalIndexField(GlobalIndexFields.UserCodes);

@@ -351,20 +351,24 @@ namespace GlobalIndex.Agent.Service
             IndexData indexData = null;
 
             // A create for a unique id that is already in the index becomes an update, so the
-            // index never gets a second document for the same id.
-            if (!DocumentAlreadyIndexed(indexItem))
+            // index never gets a second document for the same id; the lock keeps pooled executions
+            // from both adding one.
+            lock (_commitLocker)
             {
-                indexData = new IndexData();
-                indexData.FillFields(indexItem);
-                indexData.FillDocument();
-                // The stop check comes after the document is built, so a stop never leaves a
-                // half-filled document in the writer.
-                if (Stopping) return;
-                IndexWriter.IndexDocument(indexData.Document);
-            }
-            else
-            {
-                Update(indexItem);
+                if (!DocumentAlreadyIndexed(indexItem))
+                {
+                    indexData = new IndexData();
+                    indexData.FillFields(indexItem);
+                    indexData.FillDocument();
+                    // The stop check comes after the document is built, so a stop never leaves a
+                    // half-filled document in the writer.
+                    if (Stopping) return;
+                    IndexWriter.IndexDocument(indexData.Document);
+                }
+                else
+                {
+                    Update(indexItem);
+                }
             }
         }
 
@@ -504,8 +508,9 @@ namespace GlobalIndex.Agent.Service
         private bool DocumentAlreadyIndexed(GlobalIndexItem indexItem)
         {
             // The reader comes from the writer itself, so documents added earlier in the same
-            // uncommitted batch count as already indexed.
-            return IndexWriter.IndexWriter.GetReader().DocFreq(new Lucene.Net.Index.Term(GlobalIndexFields.UniqueId.ToString(), indexItem.UniqueId)) > 0;
+            // uncommitted batch count as already indexed; it is closed once counted.
+            using (var reader = IndexWriter.IndexWriter.GetReader())
+                return reader.DocFreq(new Lucene.Net.Index.Term(GlobalIndexFields.UniqueId.ToString(), indexItem.UniqueId)) > 0;
         }
 
         private void LogMessage(ReportType pReportType, string pMessage)

@@ -76,8 +76,8 @@ namespace GlobalIndex.Agent.Service
         }
 
         /// <summary>
-        /// Data is loaded and validated before the action is examined, so a Delete entry whose
-        /// record no longer loads ends as SkipNotFound and its document stays in the index.
+        /// Data is loaded and validated before the action is examined; a Delete entry is not
+        /// validated, since it needs only the log's id and its record may be gone.
         /// </summary>
         protected override void ExecuteItem(NIELogGlobalIndex log)
         {
@@ -94,7 +94,7 @@ namespace GlobalIndex.Agent.Service
 
                 // LogIsValid persists the skip state itself, so returning here also skips the
                 // final persist, merge wait and commit.
-                if (!LogIsValid(log, indexData))
+                if (log.Action != NIEActionEnum.Delete && !LogIsValid(log, indexData))
                 {
                     return;
                 }
@@ -310,8 +310,9 @@ namespace GlobalIndex.Agent.Service
         private bool DocumentAlreadyIndexed(GlobalIndexItem indexItem)
         {
             // Counts documents whose UniqueId field equals the item's id through a reader obtained
-            // from the writer.
-            return IndexWriter.IndexWriter.GetReader().DocFreq(new Term(GlobalIndexFields.UniqueId.ToString(), indexItem.UniqueId)) > 0;
+            // from the writer, and closes that reader.
+            using (var reader = IndexWriter.IndexWriter.GetReader())
+                return reader.DocFreq(new Term(GlobalIndexFields.UniqueId.ToString(), indexItem.UniqueId)) > 0;
         }
 
         private void LogMessage(Fenlalio.CommonLibrary.WindowsServicesBase.Reporting.ReportType p_reportType, string p_message)
