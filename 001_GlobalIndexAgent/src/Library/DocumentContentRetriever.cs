@@ -14,10 +14,10 @@ namespace GlobalIndex.Agent.Library
     {
         public static string GetDocumentsContent(GlobalIndexItem item)
         {
-            string documentsContent = item.ExternalFiles;
+            string fileHashName = item.ExternalFiles;
 
             string text = string.Empty;
-            if (!String.IsNullOrEmpty(documentsContent))
+            if (!String.IsNullOrEmpty(fileHashName))
             {
                 try
                 {
@@ -25,17 +25,17 @@ namespace GlobalIndex.Agent.Library
                     List<string> fileCopyNames = new List<string>();
                     // Empty folder and copy-name arrays are passed. When retrieval reports false
                     // the path stays empty and the parser still runs with it.
-                    bool result = new ClientArchive().RetrieveFile(documentsContent, folders.ToArray(), fileCopyNames.ToArray(), true);
+                    bool result = new ClientArchive().RetrieveFile(fileHashName, folders.ToArray(), fileCopyNames.ToArray(), true);
 
                     string path = "";
                     if (result)
                     {
                         // The path is a plain concatenation, so the Repository setting must end
                         // with a separator.
-                        path = ConfigurationManager.AppSettings["Repository"] + documentsContent;
+                        path = ConfigurationManager.AppSettings["Repository"] + fileHashName;
                     }
 
-                    string fileExt = GetDocumentExtension(documentsContent);
+                    string fileExt = GetDocumentExtension(fileHashName);
                     GlobalIndexDocumentParser parser = new GlobalIndexDocumentParser(path, fileExt);
                     text = parser.ParsedDocumentContent();
 

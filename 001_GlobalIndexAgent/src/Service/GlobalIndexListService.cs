@@ -158,7 +158,7 @@ namespace GlobalIndex.Agent.Service
 
                 try
                 {
-                    foreach (var nieLog in logsByClassName)
+                    foreach (var classLogs in logsByClassName)
                     {
                         // A return here goes through the finally block, which stores nothing while
                         // stopping.
@@ -169,17 +169,17 @@ namespace GlobalIndex.Agent.Service
 
                         try
                         {
-                            className = nieLog.Key;
+                            className = classLogs.Key;
                             // Data for all record ids of one class is loaded in a single call; if
                             // that call throws, every record of the class is marked failed and the
                             // other classes still go on.
-                            indexDataByClassName = _externalIndexDataLoaderService.LoadEntityIndexData(className, nieLog.Value.Select(list => list.NIEId));
+                            indexDataByClassName = _externalIndexDataLoaderService.LoadEntityIndexData(className, classLogs.Value.Select(log => log.NIEId));
                         }
                         catch (Exception ex)
                         {
                             LogMessage(ReportType.EventError, string.Format(CultureInfo.CurrentCulture, "Error getting Index Datas from Database with ClassName {0}. StackTrace: {1}", className, ex.GetAllMessagesAndStackTrace()));
 
-                            foreach (var log in nieLog.Value)
+                            foreach (var log in classLogs.Value)
                             {
                                 dataToUpdate[log.Id] = (int)NIEState.Failed;
                             }
@@ -193,13 +193,13 @@ namespace GlobalIndex.Agent.Service
                         {
                             // This call writes not found and duplicate states straight into
                             // dataToUpdate; only the records it returns reach the index.
-                            filteredData = FilterInvalidLogs(nieLog.Value, indexDataByClassName, className, dataToUpdate);
+                            filteredData = FilterInvalidLogs(classLogs.Value, indexDataByClassName, className, dataToUpdate);
                         }
                         catch (Exception ex)
                         {
                             LogMessage(ReportType.EventError, string.Format(CultureInfo.CurrentCulture, "Error filtering invalid logs with ClassName [{0}]. StackTrace: {1}", className, ex.GetAllMessagesAndStackTrace()));
 
-                            foreach (var log in nieLog.Value)
+                            foreach (var log in classLogs.Value)
                             {
                                 dataToUpdate[log.Id] = (int)NIEState.Failed;
                             }
@@ -450,9 +450,9 @@ namespace GlobalIndex.Agent.Service
 
             // When nothing at all was loaded for this class, deletes still go through with null
             // data, since they only need the id; every other action is stored as not found.
-            if (!indexData.Exists(list => list.NIEClassName == nieClassName))
+            if (!indexData.Exists(data => data.NIEClassName == nieClassName))
             {
-                var ok = false;
+                var anyNotFound = false;
 
                 foreach (var item in logs)
                 {
@@ -463,13 +463,13 @@ namespace GlobalIndex.Agent.Service
                     }
                     else
                     {
-                        ok = true;
+                        anyNotFound = true;
                         // no index data loaded from database for this log (Class) - log index data is not in database - set not found state
                         dataToUpdate[item.Id] = (int)NIEState.NotFoundInDatabase;
                     }
                 }
 
-                if (ok) LogMessage(ReportType.EventError, string.Format(CultureInfo.CurrentCulture, "No index data loaded from database from ClassName - {0}", nieClassName));
+                if (anyNotFound) LogMessage(ReportType.EventError, string.Format(CultureInfo.CurrentCulture, "No index data loaded from database from ClassName - {0}", nieClassName));
                 return result;
             }
 
@@ -478,7 +478,7 @@ namespace GlobalIndex.Agent.Service
                 if (Stopping) return null;
                 // A match needs both the class name and the id. The query is lazy, so each Count
                 // runs it again over the list as it stands at that moment.
-                indexList = indexData.Where(list => list.NIEClassName == item.NIEClassName && list.NIEId == item.NIEId);
+                indexList = indexData.Where(data => data.NIEClassName == item.NIEClassName && data.NIEId == item.NIEId);
 
                 // Deletes go through whether their data matched zero, one or more entries, and
                 // they carry the last match or null.

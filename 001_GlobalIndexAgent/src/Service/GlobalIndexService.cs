@@ -288,18 +288,18 @@ namespace GlobalIndex.Agent.Service
         /// Both failure paths persist their own state before returning false. A loaded record whose
         /// id or class differs from the log is treated as an error rather than not found.
         /// </summary>
-        private bool LogIsValid(NIELogGlobalIndex log, NIEIndexData IndexData)
+        private bool LogIsValid(NIELogGlobalIndex log, NIEIndexData indexData)
         {
-            if (IndexData == null)
+            if (indexData == null)
             {
                 SkipNotFound(log);
                 return false;
             }
 
-            if (log.NIEId != IndexData.NIEId || log.NIEClassName != IndexData.NIEClassName)
+            if (log.NIEId != indexData.NIEId || log.NIEClassName != indexData.NIEClassName)
             {
                 LogMessage(Fenlalio.CommonLibrary.WindowsServicesBase.Reporting.ReportType.Error,
-                    $"Loaded invalid IndexData (NIEId:{IndexData.NIEId} NIEClassName:{IndexData.NIEClassName}) for NIELogGlobalIndex {GetLogInformation(log)}");
+                    $"Loaded invalid IndexData (NIEId:{indexData.NIEId} NIEClassName:{indexData.NIEClassName}) for NIELogGlobalIndex {GetLogInformation(log)}");
                 SkipWithError(log);
                 return false;
             }
