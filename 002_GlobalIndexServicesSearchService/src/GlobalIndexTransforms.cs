@@ -87,7 +87,6 @@ namespace GlobalIndex.Services.SearchService.Host
                     Transform(resultItemData, resultItem);
                     results.Add(resultItemData);
                 }
-                return results;
             }
             return results;
         }

@@ -177,7 +177,7 @@ namespace GlobalIndex.Agent.Indexing
                 {
                     GetUserNamesByCodesRequestMessage request = new GetUserNamesByCodesRequestMessage(BusinessTransaction.CurrentContext);
                     request.QueryParameters = new GetUserNamesByCodesQueryParametersDataContract();
-                    request.QueryParameters.Codes = new Fenlalio.CommonLibrary.Collections.StringListDataRecord(codes);
+                    request.QueryParameters.Codes = codes;
                     response = svc.GetUserNamesByCodes(request);
                 }
 

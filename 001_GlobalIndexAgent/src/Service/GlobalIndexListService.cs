@@ -266,12 +266,9 @@ namespace GlobalIndex.Agent.Service
 
                     if (writeToFile && !Stopping)
                     {
-                        if (!Stopping)
-                        {
-                            // One commit covers the changes of all classes in the batch, and it
-                            // runs only when at least one create, update or delete was attempted.
-                            IndexWriter.Commit();
-                        }
+                        // One commit covers the changes of all classes in the batch, and it
+                        // runs only when at least one create, update or delete was attempted.
+                        IndexWriter.Commit();
                     }
                 }
                 catch (Exception ex)
@@ -523,7 +520,7 @@ namespace GlobalIndex.Agent.Service
             // The part size is rounded up. For example, 10 records in 3 parts gives lists of 4, 4
             // and 2, while 9 records in 4 parts gives 3, 3 and 3, so fewer lists than parts can
             // come back.
-            int partition = (int)Math.Ceiling((double)list.Count() / (double)parts);
+            int partition = (int)Math.Ceiling((double)list.Count() / parts);
 
             List<List<NIELogGlobalIndex>> result = new List<List<NIELogGlobalIndex>>();
             List<NIELogGlobalIndex> current = new List<NIELogGlobalIndex>();

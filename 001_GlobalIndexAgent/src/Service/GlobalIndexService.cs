@@ -118,7 +118,7 @@ namespace GlobalIndex.Agent.Service
                         LogMessage(Fenlalio.CommonLibrary.WindowsServicesBase.Reporting.ReportType.Error,
                             $"No Action defined for {Enum.GetName(typeof (NIEActionEnum), log.Action)} in log - {GetLogInformation(log)}");
                         break;
-                };
+                }
 
                 // Keeps an error state already set during processing; any other state, including
                 // after an unknown action, is overwritten with Succes.
