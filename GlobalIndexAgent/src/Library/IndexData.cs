@@ -125,9 +125,9 @@ namespace GlobalIndex.Agent.Library
             if (!string.IsNullOrEmpty(item.State)) _state.SetValue(item.State); else _state.Clear();
             // Terms are split by the whitespace analyzer, so "A1 B2" yields two fields; the list
             // is cleared first, so no earlier item's codes stay in it.
+            _companyCodeFields.Clear();
             if (!string.IsNullOrEmpty(item.CompanyCode))
             {
-                _companyCodeFields.Clear();
                 foreach (string companyCodeTerm in GlobalIndexAnalyzer.GetTermsAnalyzedByWhitespaceAnalyzer(item.CompanyCode))
                 {
                     companyCodeField = new GlobalIndexField(GlobalIndexFields.CompanyCode);
@@ -136,7 +136,6 @@ namespace GlobalIndex.Agent.Library
                 }
             
             }
-            else _companyCodeFields.Clear();
             if (!string.IsNullOrEmpty(item.Package)) _package.SetValue(item.Package); else _package.Clear();
             if (!string.IsNullOrEmpty(item.Data)) _data.SetValue(item.Data); else _data.Clear();
             if (!string.IsNullOrEmpty(item.Scope)) _scope.SetValue(item.Scope); else _scope.Clear();
